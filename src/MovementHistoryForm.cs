@@ -147,7 +147,7 @@ namespace StockApp
                 {
                     // Scaled to fit within 160 by 70 points while keeping its proportions; if the
                     // file is missing, the logo is simply left out.
-                    var logo = iTextSharp.text.Image.GetInstance("Assets/Logo.png");
+                    var logo = iTextSharp.text.Image.GetInstance(Path.GetFullPath("Assets/Logo.png"));
                     logo.ScaleToFit(160f, 70f);
                     logo.Alignment = Element.ALIGN_LEFT;
                     doc.Add(logo);

@@ -12,5 +12,17 @@ namespace StockApp.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("5")]
+        public int LowStockThreshold {
+            get {
+                return ((int)(this["LowStockThreshold"]));
+            }
+            set {
+                this["LowStockThreshold"] = value;
+            }
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
@@ -10,8 +11,8 @@ namespace StockApp.Services
     public static partial class ApiClient
     {
         // --- CONFIG de base commune (une seule fois ici) ---
-        private const string ApiKey = "YOUR_API_KEY";
-        private const string BaseUrl = "https://inventory-api.example/api/";
+        private static readonly string ApiKey = ConfigurationManager.AppSettings["ApiKey"];
+        private static readonly string BaseUrl = ConfigurationManager.AppSettings["BaseUrl"];
 
         // Client HTTP unique pour toute la classe et les fichiers partial
         private static HttpClient client = new HttpClient();
