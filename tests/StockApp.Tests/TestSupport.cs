@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
@@ -36,48 +37,77 @@ namespace StockApp.Tests
     }
 
     /// <summary>
-    /// Drives the forms on an STA thread with a message loop. Every message box that opens is
-    /// recorded and answered; any other form that opens is handed once to onForm.
+    /// Drives the forms on one STA thread, as the program has, pumping its messages while a test's
+    /// body runs. Every message box that opens is recorded and answered; any other form that opens
+    /// is handed once to onForm. Forms still open when the body ends are disposed.
     /// </summary>
     internal static class Ui
     {
+        private static readonly BlockingCollection<Action> Work = new BlockingCollection<Action>();
+        private static readonly HashSet<Form> Seen = new HashSet<Form>();
+        private static List<string> _messages;
+        private static Action<Form> _onForm;
+        private static DialogResult _answer;
+
+        static Ui()
+        {
+            var thread = new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+                var timer = new System.Windows.Forms.Timer { Interval = 50 };
+                timer.Tick += (s, e) =>
+                {
+                    foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f.Visible && Seen.Add(f)).ToList())
+                    {
+                        var text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                        if (text != null)
+                        {
+                            _messages.Add((string)text.GetValue(form));
+                            form.DialogResult = _answer;
+                        }
+                        else
+                        {
+                            // Handed on after the tick: Mono does not tick a timer again while its
+                            // handler runs, so a box opened from within it would never be answered.
+                            var onForm = _onForm;
+                            form.BeginInvoke(new Action(() => onForm?.Invoke(form)));
+                        }
+                    }
+                };
+                timer.Start();
+                foreach (var work in Work.GetConsumingEnumerable()) work();
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+        }
+
         public static List<string> Run(Func<List<string>, Task> body, Action<Form> onForm = null,
             DialogResult answer = DialogResult.OK)
         {
             var messages = new List<string>();
+            var done = new ManualResetEventSlim();
             Exception error = null;
-            var thread = new Thread(() =>
+            Work.Add(() =>
             {
-                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-                var seen = new HashSet<Form>();
-                var timer = new System.Windows.Forms.Timer { Interval = 50 };
-                timer.Tick += (s, e) =>
-                {
-                    foreach (var form in Application.OpenForms.Cast<Form>().Where(f => f.Visible && seen.Add(f)).ToList())
-                    {
-                        var text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                        if (text == null) { onForm?.Invoke(form); continue; }
-                        messages.Add((string)text.GetValue(form));
-                        form.DialogResult = answer;
-                    }
-                };
-                timer.Start();
+                _messages = messages;
+                _onForm = onForm;
+                _answer = answer;
                 try
                 {
                     var task = body(messages);
-                    if (!task.IsCompleted)
+                    while (!task.IsCompleted)
                     {
-                        task.ContinueWith(_ => Application.ExitThread(), TaskScheduler.FromCurrentSynchronizationContext());
-                        Application.Run();
+                        Application.DoEvents();
+                        Thread.Sleep(10);
                     }
                     task.GetAwaiter().GetResult();
                 }
                 catch (Exception ex) { error = ex; }
-                timer.Dispose();
+                foreach (var form in Application.OpenForms.Cast<Form>().ToList()) form.Dispose();
+                Application.DoEvents();
+                done.Set();
             });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            Assert.True(thread.Join(TimeSpan.FromSeconds(60)), "the forms did not finish");
+            Assert.True(done.Wait(TimeSpan.FromSeconds(60)), "the forms did not finish");
             if (error != null) throw new Exception("in the UI thread", error);
             return messages;
         }
