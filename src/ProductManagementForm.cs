@@ -30,7 +30,9 @@ namespace StockApp
         {
             _readOnly = readOnly;
             InitUI();
-            LoadProducts();
+            // Chargé une fois la fenêtre créée : une liste liée avant, Mono la relie à la création
+            // de la grille et les colonnes perdent leurs titres.
+            Load += (s, e) => LoadProducts();
         }
 
         private void InitUI()

@@ -14,7 +14,9 @@ namespace StockApp
         public StockListForm()
         {
             InitUI();
-            LoadStocks();
+            // Chargé une fois la fenêtre créée : une liste liée avant, Mono la relie à la création
+            // de la grille et les colonnes perdent leurs titres.
+            Load += (s, e) => LoadStocks();
         }
 
         private void InitUI()

@@ -48,6 +48,7 @@ namespace StockApp.Tests
         private static List<string> _messages;
         private static Action<Form> _onForm;
         private static DialogResult _answer;
+        private static Exception _formError;
 
         static Ui()
         {
@@ -70,7 +71,11 @@ namespace StockApp.Tests
                             // Handed on after the tick: Mono does not tick a timer again while its
                             // handler runs, so a box opened from within it would never be answered.
                             var onForm = _onForm;
-                            form.BeginInvoke(new Action(() => onForm?.Invoke(form)));
+                            form.BeginInvoke(new Action(() =>
+                            {
+                                try { onForm?.Invoke(form); }
+                                catch (Exception ex) { _formError = _formError ?? ex; }
+                            }));
                         }
                     }
                 };
@@ -92,6 +97,7 @@ namespace StockApp.Tests
                 _messages = messages;
                 _onForm = onForm;
                 _answer = answer;
+                _formError = null;
                 try
                 {
                     var task = body(messages);
@@ -103,6 +109,7 @@ namespace StockApp.Tests
                     task.GetAwaiter().GetResult();
                 }
                 catch (Exception ex) { error = ex; }
+                error = error ?? _formError;
                 foreach (var form in Application.OpenForms.Cast<Form>().ToList()) form.Dispose();
                 Application.DoEvents();
                 done.Set();
@@ -122,8 +129,12 @@ namespace StockApp.Tests
             }
         }
 
-        public static T Get<T>(object owner, string field) =>
-            (T)owner.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        public static T Get<T>(object owner, string field)
+        {
+            var type = owner.GetType();
+            while (type.GetField(field, BindingFlags.NonPublic | BindingFlags.Instance) == null) type = type.BaseType;
+            return (T)type.GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
 
         public static void Fill(Form form, params string[] fieldsAndTexts)
         {
