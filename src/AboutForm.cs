@@ -36,7 +36,7 @@ namespace StockApp
 
             var lblVersion = new Label
             {
-                Text = "Version " + Application.ProductVersion,
+                Text = "Version " + typeof(AboutForm).Assembly.GetName().Version.ToString(3),
                 Location = new Point(20, 60),
                 Size = new Size(300, 25)
             };

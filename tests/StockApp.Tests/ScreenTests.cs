@@ -47,7 +47,7 @@ namespace StockApp.Tests
             });
 
             Assert.Equal(new[] { "MainForm", "EntryForm", "ExitForm", "StockListForm", "StatsForm", "ProductManagementForm",
-                "MovementHistoryForm", "UserManagementForm", "AboutForm", "ConfigForm" }, opened.Take(10));
+                "MovementHistoryForm", "UserManagementForm", "AboutForm", "ConfigForm" }, opened);
         }
 
         [Fact]
