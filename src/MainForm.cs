@@ -96,7 +96,7 @@ namespace StockApp
             // --- LOGO ---
             PictureBox logo = new PictureBox
             {
-                Image = Image.FromFile("Assets/Logo.png"),
+                Image = System.IO.File.Exists("Assets/Logo.png") ? Image.FromFile("Assets/Logo.png") : null,
                 SizeMode = PictureBoxSizeMode.Zoom,
                 Location = new Point(20, 40),
                 Size = new Size(260, 90)

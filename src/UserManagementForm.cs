@@ -214,7 +214,7 @@ namespace StockApp
             if (user == null) return;
 
             txtUsername.Text = user.username;
-            cboRole.SelectedItem = user.role;
+            cboRole.SelectedIndex = cboRole.Items.IndexOf(user.role);
             chkActive.Checked = user.active == 1;
             txtPassword.Text = ""; // ne pas afficher le hash
         }
@@ -250,7 +250,7 @@ namespace StockApp
                     return;
                 }
 
-                var resp = await ApiClient.CreateUserAsync(username, password, role);
+                var resp = await ApiClient.CreateUserAsync(username, password, role, active);
                 if (resp.status != "ok")
                 {
                     MessageBox.Show("Erreur lors de la création : " + resp.message);

@@ -38,14 +38,15 @@ namespace StockApp.Services
             return resp.users ?? new List<UserDto>();
         }
 
-        public static async Task<BaseResponse> CreateUserAsync(string username, string password, string role)
+        public static async Task<BaseResponse> CreateUserAsync(string username, string password, string role, bool active)
         {
             var url = BaseUrl + "user_create.php?key=" + ApiKey;
             var content = new FormUrlEncodedContent(new Dictionary<string, string>
             {
                 { "username", username },
                 { "password", password },
-                { "role", role }
+                { "role", role },
+                { "active", active ? "1" : "0" }
             });
 
             var resp = await client.PostAsync(url, content);

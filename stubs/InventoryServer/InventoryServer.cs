@@ -153,7 +153,7 @@ namespace StubInventory
                 return Error("Identifiant et mot de passe obligatoires.");
             if (_users.Any(u => u.Username == username))
                 return Error("Cet identifiant existe déjà.");
-            AddUser(username, password, form["role"]);
+            AddUser(username, password, form["role"]).Active = form["active"] != "0";
             return Ok();
         }
 

@@ -255,28 +255,30 @@ namespace StockApp.Tests
                 var form = Shown(new UserManagementForm());
                 var grid = Ui.Get<DataGridView>(form, "dgvUsers");
                 await Ui.Until(() => grid.Rows.Count == 1);
-                foreach (var name in new[] { "admin", "marie" })
+                foreach (var name in new[] { "admin", "marie", "luc" })
                 {
                     Ui.Fill(form, "txtUsername", name, "txtPassword", "m-pass");
                     Ui.Get<ComboBox>(form, "cboRole").SelectedItem = "Operator";
+                    Ui.Get<CheckBox>(form, "chkActive").Checked = name != "luc";
                     Ui.Click(form, "btnSave");
-                    await Ui.Until(() => msgs.Count == (name == "admin" ? 1 : 2) && grid.Rows.Count == msgs.Count);
+                    await Ui.Until(() => msgs.Count == grid.Rows.Count && grid.Rows.Count == (name == "admin" ? 1 : name == "marie" ? 2 : 3));
                 }
                 Assert.Equal("ok", (await ApiClient.LoginAsync("marie", "m-pass")).status);
+                Assert.Equal(0, (await ApiClient.GetUsersAsync()).Single(u => u.username == "luc").active);
 
                 grid.CurrentCell = grid.Rows[1].Cells["username"];
                 Ui.Fill(form, "txtPassword", "new-pass");
                 Ui.Click(form, "btnResetPassword");
-                await Ui.Until(() => msgs.Count == 3);
+                await Ui.Until(() => msgs.Count == 4);
                 Assert.NotEqual("ok", (await ApiClient.LoginAsync("marie", "m-pass")).status);
                 Assert.Equal("Operator", (await ApiClient.LoginAsync("marie", "new-pass")).role);
 
                 Ui.Get<CheckBox>(form, "chkActive").Checked = false;
                 Ui.Click(form, "btnSave");
-                await Ui.Until(() => msgs.Count == 4);
+                await Ui.Until(() => msgs.Count == 5);
             });
 
-            Assert.Equal(new[] { "Erreur lors de la création : Cet identifiant existe déjà.", "Utilisateur créé.",
+            Assert.Equal(new[] { "Erreur lors de la création : Cet identifiant existe déjà.", "Utilisateur créé.", "Utilisateur créé.",
                 "Mot de passe mis à jour.", "Utilisateur mis à jour." }, messages);
             Assert.NotEqual("ok", (await ApiClient.LoginAsync("marie", "new-pass")).status);
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -47,15 +48,17 @@ namespace StockApp.Tests
         [Fact]
         public async Task ProgramLogsInAdminThenLogsOutToLoginAnOperatorAndEndsWhenTheWindowCloses()
         {
-
-            Assert.Equal("ok", (await ApiClient.CreateUserAsync("paul", "op-pass", "Operator")).status);
+            string folder = Environment.CurrentDirectory;
+            Assert.Equal("ok", (await ApiClient.CreateUserAsync("paul", "op-pass", "Operator", true)).status);
             var logins = new Queue<string[]>(new[] { new[] { "admin", "admin-pass" }, new[] { "paul", "op-pass" } });
             var windows = new List<string>();
             int alertedBeforeLogout = -1;
 
             var messages = Ui.Run(msgs =>
             {
-                typeof(MainForm).Assembly.EntryPoint.Invoke(null, null);
+                Environment.CurrentDirectory = Path.GetTempPath(); // started from elsewhere: no Assets/ at hand
+                try { typeof(MainForm).Assembly.EntryPoint.Invoke(null, null); }
+                finally { Environment.CurrentDirectory = folder; }
                 return Task.CompletedTask;
             },
             form =>
