@@ -26,14 +26,13 @@ namespace StockApp.Services
     {
         public static async Task<List<UserDto>> GetUsersAsync()
         {
-            var result = new List<UserDto>();
             var url = BaseUrl + "user_list.php?key=" + ApiKey;
 
             var json = await client.GetStringAsync(url);
             var resp = JsonConvert.DeserializeObject<UserListResponse>(json);
 
             if (resp == null || resp.status != "ok")
-                return result;
+                return new List<UserDto>();
 
             return resp.users ?? new List<UserDto>();
         }

@@ -31,8 +31,7 @@ namespace StockApp.Services
             var response = await client.PostAsync(url, content);
             var json = await response.Content.ReadAsStringAsync();
 
-            var result = JsonConvert.DeserializeObject<LoginResult>(json);
-            return result;
+            return JsonConvert.DeserializeObject<LoginResult>(json);
         }
 
         // --- PRODUITS : LECTURE ---
